@@ -156,7 +156,7 @@ namespace Designer
         {
             // Before the error is shown, the report open in the designer is saved to the
             // unsaved-report location. Nothing is saved if the crash happens before the designer
-            // exists.
+            // exists; a failure while saving is ignored, and the error is still shown.
             TrySaveReport();
             // ExceptionObject can be an object that is not an Exception. In that case this cast
             // throws inside the handler.
@@ -650,8 +650,12 @@ namespace Designer
         {
             if (ribbonDesigner != null && ribbonDesigner.Report != null)
             {
-                var path = Stimulsoft.Base.Exceptions.StiUnsaveReportRepository.GetReportPath(ribbonDesigner.Report.ReportName);
-                ribbonDesigner.Report.Save(path);
+                try
+                {
+                    var path = Stimulsoft.Base.Exceptions.StiUnsaveReportRepository.GetReportPath(ribbonDesigner.Report.ReportName);
+                    ribbonDesigner.Report.Save(path);
+                }
+                catch { }
             }
         }
         #endregion
