@@ -173,11 +173,11 @@ namespace Designer
                 if (!File.Exists(accountsAssemblyPath))
                     return false;
 
-                Assembly imageUtilsAssembly = Assembly.LoadFile(accountsAssemblyPath);
-                if (imageUtilsAssembly == null)
+                Assembly accountsAssembly = Assembly.LoadFile(accountsAssemblyPath);
+                if (accountsAssembly == null)
                     return false;
 
-                var type = imageUtilsAssembly.GetType("Stimulsoft.Accounts.Wpf.StiAccountData");
+                var type = accountsAssembly.GetType("Stimulsoft.Accounts.Wpf.StiAccountData");
                 if (type == null)
                     return false;
 
