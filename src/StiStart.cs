@@ -402,7 +402,7 @@ namespace Designer
 
         private static bool ProcessFileMrz(string arg, StiReport report)
         {
-            if (!arg.ToLowerInvariant().EndsWithInvariantIgnoreCase(".mrz"))
+            if (!arg.EndsWithInvariantIgnoreCase(".mrz"))
                 return false;
 
             report.LoadPackedReport(arg);
@@ -411,7 +411,7 @@ namespace Designer
 
         private static bool ProcessFileMrx(string arg, StiReport report)
         {
-            if (!arg.ToLowerInvariant().EndsWithInvariantIgnoreCase(".mrx"))
+            if (!arg.EndsWithInvariantIgnoreCase(".mrx"))
                 return false;
 
             // If the password dialog is cancelled, the file still counts as handled, but nothing
@@ -429,7 +429,7 @@ namespace Designer
 
         private static bool ProcessFileMdc(string arg, StiReport report)
         {
-            if (!arg.ToLowerInvariant().EndsWithInvariantIgnoreCase(".mdc"))
+            if (!arg.EndsWithInvariantIgnoreCase(".mdc"))
                 return false;
 
             report.LoadDocument(arg);
@@ -440,7 +440,7 @@ namespace Designer
 
         private static bool ProcessFileMdz(string arg, StiReport report)
         {
-            if (!arg.ToLowerInvariant().EndsWithInvariantIgnoreCase(".mdz"))
+            if (!arg.EndsWithInvariantIgnoreCase(".mdz"))
                 return false;
 
             report.LoadPackedDocument(arg);
@@ -450,7 +450,7 @@ namespace Designer
 
         private static bool ProcessFileMdx(string arg, StiReport report)
         {
-            if (!arg.ToLowerInvariant().EndsWithInvariantIgnoreCase(".mdx"))
+            if (!arg.EndsWithInvariantIgnoreCase(".mdx"))
                 return false;
 
             using (var form = new StiLoadPasswordForm(arg))
@@ -469,7 +469,7 @@ namespace Designer
 
         private static bool ProcessFileSts(string arg, StiReport report)
         {
-            if (!arg.ToLowerInvariant().EndsWithInvariantIgnoreCase(".sts"))
+            if (!arg.EndsWithInvariantIgnoreCase(".sts"))
                 return false;
 
             report.Styles.Load(arg);
